@@ -1,0 +1,6 @@
+namespace QuaviNia.XTime.Site.Enum.MysteryCode;
+
+public enum MysteryCodeType
+{
+    User
+}

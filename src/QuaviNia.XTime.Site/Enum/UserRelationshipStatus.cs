@@ -1,0 +1,6 @@
+namespace QuaviNia.XTime.Site.Enum.User;
+
+public enum UserRelationshipStatus
+{
+    Normal
+}

@@ -1,0 +1,20 @@
+using Volo.Abp.Application;
+using Volo.Abp.AutoMapper;
+using Volo.Abp.Modularity;
+
+namespace QuaviNia.XTime.Site;
+
+[DependsOn(
+    typeof(AbpDddApplicationModule),
+    typeof(AbpAutoMapperModule))]
+public class SiteApplicationModule : AbpModule
+{
+    public override void ConfigureServices(ServiceConfigurationContext context)
+    {
+        context.Services.AddAutoMapperObjectMapper<SiteApplicationModule>();
+        Configure<AbpAutoMapperOptions>(options =>
+        {
+            options.AddMaps<SiteApplicationModule>(validate: true);
+        });
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace QuaviNia.XTime.Wechat.API.QRCode.Admin.Dtos;
+
+public class CreateWeChatOfficialQRCodeLimitRequestDto
+{
+    public Guid ApplicationClientId { get; set; }
+
+    public string Code { get; set; } = default!;
+}

@@ -1,0 +1,7 @@
+using Volo.Abp.Modularity;
+
+namespace QuaviNia.XTime.Wechat.API;
+
+public class APIDomainModule : AbpModule
+{
+}

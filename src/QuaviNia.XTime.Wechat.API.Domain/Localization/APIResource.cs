@@ -1,0 +1,5 @@
+namespace QuaviNia.XTime.Wechat.API.Localization;
+
+public class APIResource
+{
+}

@@ -1,0 +1,5 @@
+namespace QuaviNia.XTime.Wechat.API.Options;
+
+public class WechatOptions
+{
+}
