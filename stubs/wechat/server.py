@@ -33,6 +33,9 @@ def error(code, message):
 class Handler(BaseHTTPRequestHandler):
     protocol_version = 'HTTP/1.1'
 
+    def log_message(self, *args):
+        pass
+
     def do_CONNECT(self):
         self.send_response(200, 'Connection Established')
         self.end_headers()
