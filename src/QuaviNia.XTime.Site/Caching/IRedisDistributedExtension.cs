@@ -8,5 +8,5 @@ public interface IRedisDistributedExtension
 {
     Task<string?> GetAsync(string key, CancellationToken cancellationToken = default);
 
-    Task SetAsync(string key, string value, DistributedCacheEntryOptions options, CancellationToken cancellationToken = default);
+    Task SetAsync(string key, string value, DistributedCacheEntryOptions options);
 }

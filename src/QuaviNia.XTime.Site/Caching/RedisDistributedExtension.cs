@@ -19,8 +19,8 @@ public class RedisDistributedExtension : IRedisDistributedExtension, ITransientD
         return _distributedCache.GetStringAsync(key, cancellationToken);
     }
 
-    public Task SetAsync(string key, string value, DistributedCacheEntryOptions options, CancellationToken cancellationToken = default)
+    public Task SetAsync(string key, string value, DistributedCacheEntryOptions options)
     {
-        return _distributedCache.SetStringAsync(key, value, options, cancellationToken);
+        return _distributedCache.SetStringAsync(key, value, options);
     }
 }
