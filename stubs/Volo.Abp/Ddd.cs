@@ -9,6 +9,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp.DependencyInjection;
 using Volo.Abp.Domain.Entities;
+using Volo.Abp.EntityFrameworkCore;
 using Volo.Abp.Guids;
 using Volo.Abp.Modularity;
 using Volo.Abp.MultiTenancy;
@@ -151,26 +152,62 @@ namespace Volo.Abp.Domain.Repositories
     }
 }
 
+namespace Volo.Abp.EntityFrameworkCore
+{
+    public interface IDbContextProvider<TDbContext> where TDbContext : DbContext
+    {
+        Task<TDbContext> GetDbContextAsync();
+    }
+
+    public class DbContextProvider<TDbContext> : IDbContextProvider<TDbContext> where TDbContext : DbContext
+    {
+        private readonly TDbContext _dbContext;
+
+        public DbContextProvider(TDbContext dbContext)
+        {
+            _dbContext = dbContext;
+        }
+
+        public Task<TDbContext> GetDbContextAsync() => Task.FromResult(_dbContext);
+    }
+
+    public class AbpEntityFrameworkCoreModule : AbpModule
+    {
+        public override void ConfigureServices(ServiceConfigurationContext context)
+        {
+            context.Services.AddTransient(typeof(IDbContextProvider<>), typeof(DbContextProvider<>));
+        }
+    }
+}
+
 namespace Volo.Abp.Domain.Repositories.EntityFrameworkCore
 {
-    public class EfCoreRepository<TEntity, TKey> : IRepository<TEntity, TKey>, ITransientDependency where TEntity : Entity<TKey>
+    public class EfCoreRepository<TDbContext, TEntity, TKey> : IRepository<TEntity, TKey>, ITransientDependency
+        where TDbContext : DbContext
+        where TEntity : Entity<TKey>
     {
-        public IServiceProvider LazyServiceProvider { get; set; } = default!;
+        private readonly IDbContextProvider<TDbContext> _dbContextProvider;
 
-        protected DbContext DbContext => LazyServiceProvider.GetRequiredService<DbContext>();
+        public EfCoreRepository(IDbContextProvider<TDbContext> dbContextProvider)
+        {
+            _dbContextProvider = dbContextProvider;
+        }
 
-        public async Task<TEntity?> FindAsync(TKey id) => await DbContext.Set<TEntity>().FindAsync(id).ConfigureAwait(false);
+        protected Task<TDbContext> GetDbContextAsync() => _dbContextProvider.GetDbContextAsync();
 
-        public Task<TEntity?> FindAsync(Expression<Func<TEntity, bool>> predicate) => DbContext.Set<TEntity>().FirstOrDefaultAsync(predicate);
+        public async Task<TEntity?> FindAsync(TKey id) => await (await GetDbContextAsync().ConfigureAwait(false)).Set<TEntity>().FindAsync(id).ConfigureAwait(false);
 
-        public Task<List<TEntity>> GetListAsync() => DbContext.Set<TEntity>().ToListAsync();
+        public async Task<TEntity?> FindAsync(Expression<Func<TEntity, bool>> predicate) => await (await GetDbContextAsync().ConfigureAwait(false)).Set<TEntity>().FirstOrDefaultAsync(predicate).ConfigureAwait(false);
+
+        public async Task<List<TEntity>> GetListAsync() => await (await GetDbContextAsync().ConfigureAwait(false)).Set<TEntity>().ToListAsync().ConfigureAwait(false);
 
         public async Task<TEntity> InsertAsync(TEntity entity, bool autoSave = false)
         {
-            DbContext.Add(entity);
+            var dbContext = await GetDbContextAsync().ConfigureAwait(false);
+            dbContext.Add(entity);
             if (autoSave)
             {
-                await DbContext.SaveChangesAsync().ConfigureAwait(false);
+                await dbContext.SaveChangesAsync().ConfigureAwait(false);
             }
             return entity;
         }

@@ -10,6 +10,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Domain.Repositories.EntityFrameworkCore;
+using Volo.Abp.EntityFrameworkCore;
 using Volo.Abp.Domain.Services;
 
 namespace Volo.Abp.Identity
@@ -80,8 +81,11 @@ namespace Volo.Abp.Identity
     {
     }
 
-    public class EfCoreIdentityRoleRepository : EfCoreRepository<IdentityRole, Guid>, IIdentityRoleRepository
+    public class EfCoreIdentityRoleRepository : EfCoreRepository<DbContext, IdentityRole, Guid>, IIdentityRoleRepository
     {
+        public EfCoreIdentityRoleRepository(IDbContextProvider<DbContext> dbContextProvider) : base(dbContextProvider)
+        {
+        }
     }
 
     public class IdentityUserManager : DomainService

@@ -1,6 +1,8 @@
 using System;
+using Microsoft.EntityFrameworkCore;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Domain.Repositories.EntityFrameworkCore;
+using Volo.Abp.EntityFrameworkCore;
 
 namespace QuaviNia.XTime.Site.Application;
 
@@ -8,6 +10,9 @@ public interface IApplicationClientsRepository : IRepository<ApplicationClients,
 {
 }
 
-public class ApplicationClientsRepository : EfCoreRepository<ApplicationClients, Guid>, IApplicationClientsRepository
+public class ApplicationClientsRepository : EfCoreRepository<DbContext, ApplicationClients, Guid>, IApplicationClientsRepository
 {
+    public ApplicationClientsRepository(IDbContextProvider<DbContext> dbContextProvider) : base(dbContextProvider)
+    {
+    }
 }

@@ -1,8 +1,10 @@
 using System;
+using Microsoft.EntityFrameworkCore;
 using QuaviNia.XTime.Site.Enum.MysteryCode;
 using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Domain.Repositories.EntityFrameworkCore;
+using Volo.Abp.EntityFrameworkCore;
 
 namespace QuaviNia.XTime.Site.Common;
 
@@ -33,6 +35,9 @@ public interface IMysteryCodesRepository : IRepository<MysteryCodes, Guid>
 {
 }
 
-public class MysteryCodesRepository : EfCoreRepository<MysteryCodes, Guid>, IMysteryCodesRepository
+public class MysteryCodesRepository : EfCoreRepository<DbContext, MysteryCodes, Guid>, IMysteryCodesRepository
 {
+    public MysteryCodesRepository(IDbContextProvider<DbContext> dbContextProvider) : base(dbContextProvider)
+    {
+    }
 }

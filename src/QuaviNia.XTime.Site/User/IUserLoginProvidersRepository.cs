@@ -1,6 +1,8 @@
 using System;
+using Microsoft.EntityFrameworkCore;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Domain.Repositories.EntityFrameworkCore;
+using Volo.Abp.EntityFrameworkCore;
 
 namespace QuaviNia.XTime.Site.User;
 
@@ -8,6 +10,9 @@ public interface IUserLoginProvidersRepository : IRepository<UserLoginProviders,
 {
 }
 
-public class UserLoginProvidersRepository : EfCoreRepository<UserLoginProviders, Guid>, IUserLoginProvidersRepository
+public class UserLoginProvidersRepository : EfCoreRepository<DbContext, UserLoginProviders, Guid>, IUserLoginProvidersRepository
 {
+    public UserLoginProvidersRepository(IDbContextProvider<DbContext> dbContextProvider) : base(dbContextProvider)
+    {
+    }
 }

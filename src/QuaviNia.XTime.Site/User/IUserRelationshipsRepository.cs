@@ -1,6 +1,8 @@
 using System;
+using Microsoft.EntityFrameworkCore;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Domain.Repositories.EntityFrameworkCore;
+using Volo.Abp.EntityFrameworkCore;
 
 namespace QuaviNia.XTime.Site.User;
 
@@ -8,6 +10,9 @@ public interface IUserRelationshipsRepository : IRepository<UserRelationships, G
 {
 }
 
-public class UserRelationshipsRepository : EfCoreRepository<UserRelationships, Guid>, IUserRelationshipsRepository
+public class UserRelationshipsRepository : EfCoreRepository<DbContext, UserRelationships, Guid>, IUserRelationshipsRepository
 {
+    public UserRelationshipsRepository(IDbContextProvider<DbContext> dbContextProvider) : base(dbContextProvider)
+    {
+    }
 }
