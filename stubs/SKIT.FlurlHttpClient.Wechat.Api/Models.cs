@@ -92,6 +92,9 @@ namespace SKIT.FlurlHttpClient.Wechat.Api.Models
 
         [JsonPropertyName("unionid")]
         public string? UnionId { get; set; }
+
+        [JsonPropertyName("session_key")]
+        public string SessionKey { get; set; } = default!;
     }
 
     public class CgibinTicketGetTicketRequest : WechatApiRequest

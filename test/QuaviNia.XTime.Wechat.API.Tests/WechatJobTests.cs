@@ -30,11 +30,15 @@ public class WechatJobTests
     }
 
     [Fact]
-    public async Task WebAccessTokenIsIssuedForACode()
+    public async Task WebAccessTokenIsIssuedForACodeApartFromTheAppToken()
     {
-        var token = await _api.GetJsonAsync($"access-token/wechat-office-access-token?appId=wx{Guid.NewGuid():N}&appSecret=secret&code=web-code");
-        Assert.NotEmpty(token.GetProperty("accessToken").GetString()!);
+        var appId = "wx" + Guid.NewGuid().ToString("N");
+        var appToken = await _api.GetJsonAsync($"access-token/wechat-access-token?appId={appId}&appSecret=secret");
+        var token = await _api.GetJsonAsync($"access-token/wechat-office-access-token?appId={appId}&appSecret=secret&code=web-code");
+        Assert.NotEqual(appToken.GetProperty("accessToken").GetString(), token.GetProperty("accessToken").GetString());
         Assert.Contains("\"openid\"", token.GetProperty("rawText").GetString());
+        var other = await _api.GetJsonAsync($"access-token/wechat-office-access-token?appId={appId}&appSecret=secret&code=other-code");
+        Assert.NotEqual(token.GetProperty("accessToken").GetString(), other.GetProperty("accessToken").GetString());
     }
 
     [Fact]
@@ -87,6 +91,7 @@ public class WechatJobTests
         var session = await _api.GetJsonAsync($"users-public/open-id?applicationClientId={clientId}&code=js-code");
         Assert.StartsWith("o", session.GetProperty("openid").GetString());
         Assert.StartsWith("u", session.GetProperty("unionid").GetString());
+        Assert.Empty(session.GetProperty("session_key").GetString()!);
         var phone = await _api.GetJsonAsync($"users-public/user-phone?applicationClientId={clientId}&code=phone-code");
         Assert.Matches("^1[0-9]{10}$", phone.GetProperty("phone_info").GetProperty("purePhoneNumber").GetString());
     }

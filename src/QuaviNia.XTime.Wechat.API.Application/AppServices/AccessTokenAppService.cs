@@ -108,10 +108,10 @@ public class AccessTokenAppService : APIAppService, IAccessTokenAppService
         string code,
         CancellationToken cancellationToken = default)
     {
-        var accessTokenCacheKey = new AppAccessTokenCacheKey(string.Format(WechatCacheKeyTemplate.GetInternalAppAccessTokenKey, appId));
+        var accessTokenCacheKey = new AppAccessTokenCacheKey(string.Format(WechatCacheKeyTemplate.GetInternalOfficeAccessTokenKey, appId, code));
         using (await _distributedLockFactory.Create($"Wechat_{accessTokenCacheKey}").AcquireAsync().ConfigureAwait(false))
         {
-            var cachedValue = await _distributedCacheExtension.GetAsync(string.Format(accessTokenCacheKey.Value, appId)).ConfigureAwait(false);
+            var cachedValue = await _distributedCacheExtension.GetAsync(accessTokenCacheKey.Value).ConfigureAwait(false);
             WechatAccessTokenCacheItem result;
             if (cachedValue == null)
             {

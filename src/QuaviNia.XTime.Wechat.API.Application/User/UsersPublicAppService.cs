@@ -96,6 +96,7 @@ namespace QuaviNia.XTime.Wechat.API.User
                 throw new RequestWeChatOpenIdErrorException(response.ErrorMessage);
             }
 
+            response.SessionKey = string.Empty;
             return response;
         }
 

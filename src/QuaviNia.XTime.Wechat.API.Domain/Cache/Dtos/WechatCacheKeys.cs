@@ -4,6 +4,8 @@ public static class WechatCacheKeyTemplate
 {
     public const string GetInternalAppAccessTokenKey = "XTime:Wechat:AccessToken:{0}";
 
+    public const string GetInternalOfficeAccessTokenKey = "XTime:Wechat:OfficeAccessToken:{0}:{1}";
+
     public const string GetAppTicketKey = "XTime:Wechat:Ticket:{0}";
 }
 
