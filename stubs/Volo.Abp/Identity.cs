@@ -10,8 +10,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Volo.Abp.Domain.Entities;
 using Volo.Abp.Domain.Repositories;
 using Volo.Abp.Domain.Repositories.EntityFrameworkCore;
-using Volo.Abp.EntityFrameworkCore;
 using Volo.Abp.Domain.Services;
+using Volo.Abp.EntityFrameworkCore;
 
 namespace Volo.Abp.Identity
 {
