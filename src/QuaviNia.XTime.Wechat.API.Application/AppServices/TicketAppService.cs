@@ -20,7 +20,7 @@ public class TicketAppService : APIAppService, ITicketAppService
 {
     private readonly IRedisDistributedExtension _distributedCacheExtension;
     private readonly IDistributedLockFactory _distributedLockFactory;
-    private readonly ILogger<AccessTokenAppService> _logger;
+    private readonly ILogger<TicketAppService> _logger;
     private readonly IWechatApiClientFactory _wechatApiClientFactory;
     private readonly IAccessTokenAppService _accessTokenAppService;
     private readonly QuaviNia.XTime.Site.Application.IApplicationClientsAdminAppService _applicationClientsAdminAppService;
@@ -28,7 +28,7 @@ public class TicketAppService : APIAppService, ITicketAppService
     public TicketAppService(
            IRedisDistributedExtension distributedCacheExtension,
            IDistributedLockFactory distributedLockFactory,
-           ILogger<AccessTokenAppService> logger,
+           ILogger<TicketAppService> logger,
            IWechatApiClientFactory wechatApiClientFactory,
         IAccessTokenAppService accessTokenAppService,
             QuaviNia.XTime.Site.Application.IApplicationClientsAdminAppService applicationClientsAdminAppService)

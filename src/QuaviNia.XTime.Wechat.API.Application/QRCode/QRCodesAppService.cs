@@ -20,10 +20,10 @@ namespace QuaviNia.XTime.Wechat.API.QRCode
     public class QRCodesAppService : APIAppService, IQRCodesAppService
     {
         private readonly IAccessTokenAppService _accessTokenAppService;
-        private readonly ILogger<QRCodesPublicAppService> _logger;
+        private readonly ILogger<QRCodesAppService> _logger;
         private readonly IApplicationClientsAdminAppService _applicationClientsAdminAppService;
         private readonly IMysteryCodesAppService _mysteryCodesAppService;
-        public QRCodesAppService(IAccessTokenAppService accessTokenAppService, ILogger<QRCodesPublicAppService> logger,
+        public QRCodesAppService(IAccessTokenAppService accessTokenAppService, ILogger<QRCodesAppService> logger,
             IApplicationClientsAdminAppService applicationClientsAdminAppService, IMysteryCodesAppService mysteryCodesAppService) 
         {
             _accessTokenAppService = accessTokenAppService;
