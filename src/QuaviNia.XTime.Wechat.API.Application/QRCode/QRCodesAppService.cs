@@ -39,8 +39,8 @@ namespace QuaviNia.XTime.Wechat.API.QRCode
         /// <returns></returns>
         public async Task<string> CreateUserWeChatOfficialQRCodeUnlimitAsync(Guid applicationClientId)
         {
-            var mysterCode = await _mysteryCodesAppService.GetCurrentUserCodeAsync().ConfigureAwait(false);
-            if( mysterCode == null )
+            var mysteryCode = await _mysteryCodesAppService.GetCurrentUserCodeAsync().ConfigureAwait(false);
+            if( mysteryCode == null )
             {
                 throw new DataNotExistsErrorException("mysterCode");
             }
@@ -66,7 +66,7 @@ namespace QuaviNia.XTime.Wechat.API.QRCode
                 {
                     Scene = new CgibinQrcodeCreateRequest.Types.Action.Types.Scene
                     {
-                        SceneString = mysterCode.Code
+                        SceneString = mysteryCode.Code
                     }
                 }
             };
