@@ -58,7 +58,7 @@ public class AccessTokenAppService : APIAppService, IAccessTokenAppService
             WechatAccessTokenCacheItem result;
             if (cachedValue == null)
             {
-                using (var lockHandle1 = await _distributedLockFactory.Create($"WechatHttpApi_{accessTokenCacheKey}").AcquireAsync().ConfigureAwait(false))
+                using (await _distributedLockFactory.Create($"WechatHttpApi_{accessTokenCacheKey}").AcquireAsync().ConfigureAwait(false))
                 {
                     var client = _wechatApiClientFactory.Create(appId, appSecret, AESKey, callBackToken);
                     var request = new CgibinTokenRequest();
@@ -79,10 +79,9 @@ public class AccessTokenAppService : APIAppService, IAccessTokenAppService
                             ExpiresTime = response.ExpiresInSeconds,
                             RawText = response.RawText
                         };
-                        long expiresInSeconds = response.ExpiresInSeconds;
                         var cacheOptions = new DistributedCacheEntryOptions
                         {
-                            AbsoluteExpirationRelativeToNow = TimeSpan.FromSeconds(expiresInSeconds)
+                            AbsoluteExpirationRelativeToNow = TimeSpan.FromSeconds(response.ExpiresInSeconds)
                         };
                         await _distributedCacheExtension.SetAsync(accessTokenCacheKey.Value, JsonSerializer.Serialize(result), cacheOptions).ConfigureAwait(false);
                     }
@@ -115,7 +114,7 @@ public class AccessTokenAppService : APIAppService, IAccessTokenAppService
             WechatAccessTokenCacheItem result;
             if (cachedValue == null)
             {
-                using (var lockHandle1 = await _distributedLockFactory.Create($"WechatHttpApi_{accessTokenCacheKey}").AcquireAsync().ConfigureAwait(false))
+                using (await _distributedLockFactory.Create($"WechatHttpApi_{accessTokenCacheKey}").AcquireAsync().ConfigureAwait(false))
                 {
                     var client = _wechatApiClientFactory.Create(appId, appSecret, AESKey, callBackToken);
                     var request = new SnsOAuth2AccessTokenRequest();
@@ -137,10 +136,9 @@ public class AccessTokenAppService : APIAppService, IAccessTokenAppService
                             ExpiresTime = response.ExpiresInSeconds,
                             RawText = response.RawText
                         };
-                        long expiresInSeconds = response.ExpiresInSeconds;
                         var cacheOptions = new DistributedCacheEntryOptions
                         {
-                            AbsoluteExpirationRelativeToNow = TimeSpan.FromSeconds(expiresInSeconds)
+                            AbsoluteExpirationRelativeToNow = TimeSpan.FromSeconds(response.ExpiresInSeconds)
                         };
                         await _distributedCacheExtension.SetAsync(accessTokenCacheKey.Value, JsonSerializer.Serialize(result), cacheOptions).ConfigureAwait(false);
                     }

@@ -57,7 +57,7 @@ public class TicketAppService : APIAppService, ITicketAppService
             WechatTicketCacheItem result;
             if (cachedValue == null)
             {
-                using (var lockHandle = await _distributedLockFactory.Create($"WechatHttpApi_Ticket_{ticketCacheKey}").AcquireAsync().ConfigureAwait(false))
+                using (await _distributedLockFactory.Create($"WechatHttpApi_Ticket_{ticketCacheKey}").AcquireAsync().ConfigureAwait(false))
                 {
                     SKIT.FlurlHttpClient.Wechat.Api.WechatApiClient client = _wechatApiClientFactory.Create(applicationClient.AppId, applicationClient.AppSecret,
                         applicationClient.AESKey, applicationClient.CallBackToken);
@@ -72,10 +72,9 @@ public class TicketAppService : APIAppService, ITicketAppService
                             ExpiresTime = response.ExpiresInSeconds,
                             RawText = response.RawText
                         };
-                        long expiresInSeconds = response.ExpiresInSeconds;
                         var cacheOptions = new DistributedCacheEntryOptions
                         {
-                            AbsoluteExpirationRelativeToNow = TimeSpan.FromSeconds(expiresInSeconds)
+                            AbsoluteExpirationRelativeToNow = TimeSpan.FromSeconds(response.ExpiresInSeconds)
                         };
                         await _distributedCacheExtension.SetAsync(ticketCacheKey.Value, JsonSerializer.Serialize(result), cacheOptions).ConfigureAwait(false);
                     }
