@@ -1,4 +1,5 @@
 using QuaviNia.XTime.Caching.Extension;
+using QuaviNia.XTime.Site.Application;
 using QuaviNia.XTime.Site.Application.Admin.Dtos;
 using QuaviNia.XTime.Wechat.API.Cache.Dtos;
 using Medallion.Threading;
@@ -8,6 +9,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Caching.Distributed;
 using Microsoft.Extensions.Logging;
 using SKIT.FlurlHttpClient.Wechat.Api;
+using SKIT.FlurlHttpClient.Wechat.Api.Models;
 using System;
 using Volo.Abp;
 using QuaviNia.XTime.Wechat.API.Application.Dtos;
@@ -23,7 +25,7 @@ public class TicketAppService : APIAppService, ITicketAppService
     private readonly ILogger<TicketAppService> _logger;
     private readonly IWechatApiClientFactory _wechatApiClientFactory;
     private readonly IAccessTokenAppService _accessTokenAppService;
-    private readonly QuaviNia.XTime.Site.Application.IApplicationClientsAdminAppService _applicationClientsAdminAppService;
+    private readonly IApplicationClientsAdminAppService _applicationClientsAdminAppService;
 
     public TicketAppService(
            IRedisDistributedExtension distributedCacheExtension,
@@ -31,7 +33,7 @@ public class TicketAppService : APIAppService, ITicketAppService
            ILogger<TicketAppService> logger,
            IWechatApiClientFactory wechatApiClientFactory,
         IAccessTokenAppService accessTokenAppService,
-            QuaviNia.XTime.Site.Application.IApplicationClientsAdminAppService applicationClientsAdminAppService)
+            IApplicationClientsAdminAppService applicationClientsAdminAppService)
     {
         _distributedCacheExtension = distributedCacheExtension;
         _distributedLockFactory = distributedLockFactory;
@@ -59,9 +61,9 @@ public class TicketAppService : APIAppService, ITicketAppService
             {
                 using (await _distributedLockFactory.Create($"WechatHttpApi_Ticket_{ticketCacheKey}").AcquireAsync().ConfigureAwait(false))
                 {
-                    SKIT.FlurlHttpClient.Wechat.Api.WechatApiClient client = _wechatApiClientFactory.Create(applicationClient.AppId, applicationClient.AppSecret,
+                    var client = _wechatApiClientFactory.Create(applicationClient.AppId, applicationClient.AppSecret,
                         applicationClient.AESKey, applicationClient.CallBackToken);
-                    SKIT.FlurlHttpClient.Wechat.Api.Models.CgibinTicketGetTicketRequest request = new();
+                    var request = new CgibinTicketGetTicketRequest();
                     request.AccessToken = accessTokenDto.AccessToken;
                     var response = await client.ExecuteCgibinTicketGetTicketAsync(request).ConfigureAwait(false);
                     if (response != null && response.IsSuccessful())

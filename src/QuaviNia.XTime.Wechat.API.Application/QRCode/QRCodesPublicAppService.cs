@@ -4,7 +4,9 @@ using SKIT.FlurlHttpClient.Wechat.Api.Models;
 using System.IO;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
+using System.Text.Encodings.Web;
 using System.Threading.Tasks;
+using QuaviNia.XTime.Helper;
 using QuaviNia.XTime.Site.Application;
 using QuaviNia.XTime.Site.Exceptions;
 using QuaviNia.XTime.Wechat.API.Application;
@@ -172,8 +174,8 @@ namespace QuaviNia.XTime.Wechat.API.QRCode
             var qrCodeResponse = await client.ExecuteCgibinQrcodeCreateAsync(request).ConfigureAwait(false);
             if (qrCodeResponse.IsSuccessful())
             {
-                var qrCodeUrl = "https://mp.weixin.qq.com/cgi-bin/showqrcode" + "?ticket=" + System.Text.Encodings.Web.UrlEncoder.Default.Encode(qrCodeResponse.Ticket);
-                var qrCodeBase64 = await QuaviNia.XTime.Helper.ImageHelper.ConvertImageToBase64(qrCodeUrl).ConfigureAwait(false);
+                var qrCodeUrl = "https://mp.weixin.qq.com/cgi-bin/showqrcode" + "?ticket=" + UrlEncoder.Default.Encode(qrCodeResponse.Ticket);
+                var qrCodeBase64 = await ImageHelper.ConvertImageToBase64(qrCodeUrl).ConfigureAwait(false);
                 return qrCodeBase64;
             }
             

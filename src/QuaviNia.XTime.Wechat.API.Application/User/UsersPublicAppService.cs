@@ -9,11 +9,16 @@ using System.Threading.Tasks;
 using Volo.Abp.Identity;
 using Volo.Abp.Uow;
 using QuaviNia.XTime.Helper;
+using QuaviNia.XTime.Site.Application;
+using QuaviNia.XTime.Site.Application.Admin.Dtos;
+using QuaviNia.XTime.Site.Common;
 using QuaviNia.XTime.Site.Common.Admin.Dtos;
 using QuaviNia.XTime.Site.Common.Dtos;
 using QuaviNia.XTime.Site.Enum.MysteryCode;
 using QuaviNia.XTime.Site.Enum.User;
 using QuaviNia.XTime.Site.Exceptions;
+using QuaviNia.XTime.Site.User;
+using QuaviNia.XTime.Site.User.Manager;
 using QuaviNia.XTime.Wechat.API.Application;
 using QuaviNia.XTime.Wechat.API.Application.Dtos;
 using QuaviNia.XTime.Wechat.API.Exceptions;
@@ -29,28 +34,28 @@ namespace QuaviNia.XTime.Wechat.API.User
 
         private readonly ILogger<UsersPublicAppService> _logger;
 
-        private readonly Site.Application.IApplicationClientsRepository _applicationClientsRepository;
-        private readonly Site.Application.IApplicationClientsAdminAppService _applicationClientsAdminAppService;
+        private readonly IApplicationClientsRepository _applicationClientsRepository;
+        private readonly IApplicationClientsAdminAppService _applicationClientsAdminAppService;
 
         private readonly IdentityUserManager _identityUserManager;
-        private readonly Site.User.Manager.UserLoginProvidersManager _userLoginProvidersManager;
-        private readonly Volo.Abp.Identity.IIdentityRoleRepository _roleRepository;
-        private readonly Site.Common.IMysteryCodesAdminAppService _mysteryCodesAdminAppService;
-        private readonly Site.User.Manager.UserRelationshipsManager _userRelationshipsManager;
-        private readonly Site.User.IUserLoginProvidersRepository _userLoginProvidersRepository;
+        private readonly UserLoginProvidersManager _userLoginProvidersManager;
+        private readonly IIdentityRoleRepository _roleRepository;
+        private readonly IMysteryCodesAdminAppService _mysteryCodesAdminAppService;
+        private readonly UserRelationshipsManager _userRelationshipsManager;
+        private readonly IUserLoginProvidersRepository _userLoginProvidersRepository;
 
         public UsersPublicAppService(
             IAccessTokenAppService accessTokenAppService,
             IWechatApiClientFactory wechatApiClientFactory,
             ILogger<UsersPublicAppService> logger,
-             QuaviNia.XTime.Site.Application.IApplicationClientsRepository applicationClientsRepository,
-             QuaviNia.XTime.Site.Application.IApplicationClientsAdminAppService applicationClientsAdminAppService,
+             IApplicationClientsRepository applicationClientsRepository,
+             IApplicationClientsAdminAppService applicationClientsAdminAppService,
              IdentityUserManager identityUserManager,
-             Site.User.Manager.UserLoginProvidersManager userLoginProvidersManager,
+             UserLoginProvidersManager userLoginProvidersManager,
              IIdentityRoleRepository roleRepository,
-             Site.Common.IMysteryCodesAdminAppService mysteryCodesAdminAppService,
-             Site.User.Manager.UserRelationshipsManager userRelationshipsManager,
-             Site.User.IUserLoginProvidersRepository userLoginProvidersRepository
+             IMysteryCodesAdminAppService mysteryCodesAdminAppService,
+             UserRelationshipsManager userRelationshipsManager,
+             IUserLoginProvidersRepository userLoginProvidersRepository
         )
         {
             _accessTokenAppService = accessTokenAppService;
@@ -73,7 +78,7 @@ namespace QuaviNia.XTime.Wechat.API.User
         /// <returns></returns>
         public async Task<SnsJsCode2SessionResponse> GetOpenId(GetOpenIdRequestDto input)
         {
-            Site.Application.Admin.Dtos.ApplicationClientsDto applicationClient = await _applicationClientsAdminAppService.GetAsync(input.ApplicationClientId).ConfigureAwait(false);
+            ApplicationClientsDto applicationClient = await _applicationClientsAdminAppService.GetAsync(input.ApplicationClientId).ConfigureAwait(false);
 
             if (applicationClient is null || applicationClient.Config is null)
             {
@@ -130,7 +135,7 @@ namespace QuaviNia.XTime.Wechat.API.User
                     }
                 }
 
-                Site.Application.Admin.Dtos.ApplicationClientsDto applicationClient = await _applicationClientsAdminAppService.GetAsync(input.ApplicationClientId).ConfigureAwait(false);
+                ApplicationClientsDto applicationClient = await _applicationClientsAdminAppService.GetAsync(input.ApplicationClientId).ConfigureAwait(false);
 
                 if (applicationClient is null || applicationClient.Config is null)
                 {
@@ -157,7 +162,7 @@ namespace QuaviNia.XTime.Wechat.API.User
                     throw new RequestWeChatOpenIdErrorException(response.ErrorMessage);
                 }
 
-                Site.User.UserLoginProviders? loginProvider = await _userLoginProvidersManager.SelectAsync(applicationClient.Id, response.OpenId, response.UnionId).ConfigureAwait(false);
+                UserLoginProviders? loginProvider = await _userLoginProvidersManager.SelectAsync(applicationClient.Id, response.OpenId, response.UnionId).ConfigureAwait(false);
                 _logger.LogInformation("先用openId、unionId同时匹配查找loginProvider:" + JsonHelper.SerializeObject(loginProvider));
                 if (loginProvider is null)
                 {
@@ -189,12 +194,12 @@ namespace QuaviNia.XTime.Wechat.API.User
 
                 _logger.LogInformation("未有值采取默认注册");
                 Guid userId = GuidGenerator.Create();
-                iUser = new Volo.Abp.Identity.IdentityUser(userId, RandomHelper.RandomStr(10, true), RandomHelper.RandomStr(10, true) + "@a.com", CurrentTenant.Id);
+                iUser = new IdentityUser(userId, RandomHelper.RandomStr(10, true), RandomHelper.RandomStr(10, true) + "@a.com", CurrentTenant.Id);
                 _logger.LogInformation("新用户iUser:" + JsonHelper.SerializeObject(iUser));
                 iUser.Name = RandomHelper.RandomStr(10, true);
                 iUser.ExtraProperties.Add("UnionId", response.UnionId);
                 _logger.LogInformation("添加角色");
-                System.Collections.Generic.IEnumerable<Volo.Abp.Identity.IdentityRole>? role = (await _roleRepository.GetListAsync().ConfigureAwait(false)).Where(s => s.IsPublic && s.IsDefault);
+                IEnumerable<IdentityRole>? role = (await _roleRepository.GetListAsync().ConfigureAwait(false)).Where(s => s.IsPublic && s.IsDefault);
                 if (role is not null && role.Any())
                 {
                     role.ToList().ForEach(s => iUser.AddRole(s.Id));
@@ -272,7 +277,7 @@ namespace QuaviNia.XTime.Wechat.API.User
                     }
                 }
 
-                Site.Application.Admin.Dtos.ApplicationClientsDto applicationClient = await _applicationClientsAdminAppService.GetAsync(input.ApplicationClientId).ConfigureAwait(false);
+                ApplicationClientsDto applicationClient = await _applicationClientsAdminAppService.GetAsync(input.ApplicationClientId).ConfigureAwait(false);
 
                 if (applicationClient is null || applicationClient.Config is null)
                 {
@@ -301,7 +306,7 @@ namespace QuaviNia.XTime.Wechat.API.User
 
                 _logger.LogInformation("获取微信用户信息请求结束");
 
-                Site.User.UserLoginProviders? loginProvider = await _userLoginProvidersManager.SelectAsync(applicationClient.Id, response.OpenId, response.UnionId).ConfigureAwait(false);
+                UserLoginProviders? loginProvider = await _userLoginProvidersManager.SelectAsync(applicationClient.Id, response.OpenId, response.UnionId).ConfigureAwait(false);
                 _logger.LogInformation("先用openId、unionId同时匹配查找loginProvider:" + JsonHelper.SerializeObject(loginProvider));
                 if (loginProvider is null)
                 {
@@ -333,12 +338,12 @@ namespace QuaviNia.XTime.Wechat.API.User
 
                 _logger.LogInformation("未有值采取默认注册");
                 Guid userId = GuidGenerator.Create();
-                iUser = new Volo.Abp.Identity.IdentityUser(userId, RandomHelper.RandomStr(10, true), RandomHelper.RandomStr(10, true) + "@a.com", CurrentTenant.Id);
+                iUser = new IdentityUser(userId, RandomHelper.RandomStr(10, true), RandomHelper.RandomStr(10, true) + "@a.com", CurrentTenant.Id);
                 _logger.LogInformation("新用户iUser:" + JsonHelper.SerializeObject(iUser));
                 iUser.Name = RandomHelper.RandomStr(10, true);
                 iUser.ExtraProperties.Add("UnionId", response.UnionId);
                 _logger.LogInformation("添加角色");
-                System.Collections.Generic.IEnumerable<Volo.Abp.Identity.IdentityRole>? role = (await _roleRepository.GetListAsync().ConfigureAwait(false)).Where(s => s.IsPublic && s.IsDefault);
+                IEnumerable<IdentityRole>? role = (await _roleRepository.GetListAsync().ConfigureAwait(false)).Where(s => s.IsPublic && s.IsDefault);
                 if (role is not null && role.Any())
                 {
                     role.ToList().ForEach(s => iUser.AddRole(s.Id));
@@ -389,7 +394,7 @@ namespace QuaviNia.XTime.Wechat.API.User
         /// <returns></returns>
         public async Task<WxaBusinessGetUserPhoneNumberResponse> GetUserPhone(UserPhoneRequestDto input)
         {
-            Site.Application.Admin.Dtos.ApplicationClientsDto applicationClient = await _applicationClientsAdminAppService.GetAsync(input.ApplicationClientId).ConfigureAwait(false);
+            ApplicationClientsDto applicationClient = await _applicationClientsAdminAppService.GetAsync(input.ApplicationClientId).ConfigureAwait(false);
 
             if (applicationClient is null || applicationClient.Config is null)
             {
